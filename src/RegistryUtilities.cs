@@ -226,22 +226,11 @@ namespace ConsolePlugin
                     int MaxPath = 260;
                     string regSubKey = string.Empty;
 
-                    // The first call with index 0 is handled apart from the loop. Whether later
-                    // indices are read depends on the loop condition below.
                     Int32 ret = RegEnumKeyEx(regKeyHandle, idx, keyName1, ref nameSize, 0, keyClass, ref MaxPath, out long lastWrite);
 
-                    if (ret == ERROR_SUCCESS)
-                    {
-                        if (nameSize > 0)
-                        {
-                            regSubKey = keyName1.ToString();
-                            subkeys.Add(regSubKey);
-                        }
-                    }
-
-                    // The loop runs only while the code is ERROR_MORE_DATA. After an ERROR_SUCCESS
-                    // at index 0, no further indices are requested.
-                    while (ret == ERROR_MORE_DATA)
+                    // Each subkey read is added, then the next index is requested, until
+                    // ERROR_NO_MORE_ITEMS (or any other code) ends the list.
+                    while (ret == ERROR_SUCCESS)
                     {
                         if (nameSize > 0)
                         {
