@@ -2,8 +2,9 @@
  * Stand-in for the four advapi32 registry calls that RegistryUtilities imports, built with gcc into
  * libadvapi32.so beside ConsolePlugin.dll. It reads the registry from a .reg-style text file whose
  * path ADVAPI32_REGISTRY_FILE gives: [HKEY_LOCAL_MACHINE\...] sections and "name"="value" lines.
- * A key is there when its section is, and its subkeys are the sections directly under it; with KEY_WOW64_32KEY, a key under
- * HKEY_LOCAL_MACHINE\SOFTWARE\ is read from SOFTWARE\Wow6432Node\, as Windows' 32-bit view does.
+ * A key is there when its section is, and its subkeys are the sections directly under it. With
+ * KEY_WOW64_32KEY, a key under HKEY_LOCAL_MACHINE\SOFTWARE\ is read from SOFTWARE\Wow6432Node\,
+ * as Windows' 32-bit view does.
  */
 #include <stdint.h>
 #include <stdio.h>
