@@ -19,7 +19,7 @@ namespace ConsolePlugin
         /// <returns></returns>
         public WqlConnectionManager Connect(string hostName)
         {
-            // Stays null if construction throws, and callers get that null back.
+            // Null is returned if construction or the connect call throws.
             WqlConnectionManager wqlconn = null;
 
             try
@@ -43,9 +43,9 @@ namespace ConsolePlugin
             }
             catch (Exception ex)
             {
-                // A failed Connect is only logged, so the returned manager may exist but be
-                // unconnected. Callers cannot tell this from success by the return value alone.
-                Logger.Instance.WriteServerInfo(string.Empty, string.Format("WQL - Connect() -error out {0}", ex));
+                // An unconnected manager is not handed back, so callers see the failure as null.
+                wqlconn = null;
+                Logger.Instance.WriteServerError(string.Empty, string.Format("WQL - Connect() -error out {0}", ex));
             }
 
             return wqlconn;

@@ -19,6 +19,7 @@ namespace ConsolePlugin.Tests
         {
             var connector = new ConsoleWQLConnector();
 
+            Assert.Null(connector.Connect("unknown-01"));
             Assert.Equal("", connector.getSmsSiteCode(connector.Connect("unknown-01")));
             Assert.Equal("", connector.getSmsSiteCode(null));
         }
