@@ -195,13 +195,14 @@ namespace ConsolePlugin
 
                 if (is64Bit)
                 {
-                    // Example: 0xF003F + 0x100 = 0xF013F. Adding works because 0xF003F has neither
-                    // WOW64 bit set, so it equals a bitwise OR.
-                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0xF003F + RegistryUtilities.KEY_WOW64_64KEY); // 0xF013F
+                    // KEY_READ (0x20019) is enough to list subkeys. Example: 0x20019 + 0x100 =
+                    // 0x20119. Adding works because 0x20019 has neither WOW64 bit set, so it equals
+                    // a bitwise OR.
+                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0x20019 + RegistryUtilities.KEY_WOW64_64KEY); // 0x20119
                 }
                 else
                 {
-                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0xF003F + RegistryUtilities.KEY_WOW64_32KEY); // 0xF023F
+                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0x20019 + RegistryUtilities.KEY_WOW64_32KEY); // 0x20219
                 }
 
                 // Any non-zero code, such as 2 for a missing key or 5 for access denied, is
@@ -293,11 +294,11 @@ namespace ConsolePlugin
 
                 if (is64Bit)
                 {
-                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0xF003F + RegistryUtilities.KEY_WOW64_64KEY); // 0xF013F 
+                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0x20019 + RegistryUtilities.KEY_WOW64_64KEY); // 0x20119
                 }
                 else
                 {
-                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0xF003F + RegistryUtilities.KEY_WOW64_32KEY); // 0xF023F
+                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0x20019 + RegistryUtilities.KEY_WOW64_32KEY); // 0x20219
                 }
 
                 Int32 returnCode = RegOpenKeyEx(hive, keyName, 0, access, ref key);

@@ -4,7 +4,8 @@
  * path ADVAPI32_REGISTRY_FILE gives: [HKEY_LOCAL_MACHINE\...] sections and "name"="value" lines.
  * A key is there when its section is, and its subkeys are the sections directly under it. With
  * KEY_WOW64_32KEY, a key under HKEY_LOCAL_MACHINE\SOFTWARE\ is read from SOFTWARE\Wow6432Node\,
- * as Windows' 32-bit view does.
+ * as Windows' 32-bit view does. It answers as for a standard user: a key under HKEY_LOCAL_MACHINE
+ * opened with any write right gives ERROR_ACCESS_DENIED.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -14,9 +15,12 @@
 
 #define ERROR_SUCCESS 0
 #define ERROR_FILE_NOT_FOUND 2
+#define ERROR_ACCESS_DENIED 5
 #define ERROR_MORE_DATA 234
 #define ERROR_NO_MORE_ITEMS 259
 #define KEY_WOW64_32KEY 0x0200
+/* KEY_SET_VALUE, KEY_CREATE_SUB_KEY, KEY_CREATE_LINK, DELETE, WRITE_DAC and WRITE_OWNER */
+#define KEY_WRITE_RIGHTS 0xD0026
 #define REG_SZ 1
 #define MAX_KEY 1024
 
@@ -120,6 +124,8 @@ int32_t RegOpenKeyEx(uintptr_t key, const char *subkey, uint32_t options, uint32
     free_lines(lines);
     if (!found)
         return ERROR_FILE_NOT_FOUND;
+    if ((sam & KEY_WRITE_RIGHTS) && below(path, "HKEY_LOCAL_MACHINE"))
+        return ERROR_ACCESS_DENIED;
     *result = (uintptr_t)strdup(path);
     return ERROR_SUCCESS;
 }
