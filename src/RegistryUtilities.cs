@@ -198,11 +198,11 @@ namespace ConsolePlugin
                     // KEY_READ (0x20019) is enough to list subkeys. Example: 0x20019 + 0x100 =
                     // 0x20119. Adding works because 0x20019 has neither WOW64 bit set, so it equals
                     // a bitwise OR.
-                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0x20019 + RegistryUtilities.KEY_WOW64_64KEY); // 0x20119
+                    access = (RegistryKeyAccess)(0x20019 + KEY_WOW64_64KEY); // 0x20119
                 }
                 else
                 {
-                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0x20019 + RegistryUtilities.KEY_WOW64_32KEY); // 0x20219
+                    access = (RegistryKeyAccess)(0x20019 + KEY_WOW64_32KEY); // 0x20219
                 }
 
                 // Any non-zero code, such as 2 for a missing key or 5 for access denied, is
@@ -219,15 +219,14 @@ namespace ConsolePlugin
 
 
                     idx = 0;
-                    StringBuilder keyName1 = new StringBuilder((int)255);
-                    StringBuilder keyClass = new StringBuilder((int)255);
+                    StringBuilder subkeyName = new StringBuilder((int)MAX_REGISTRY_KEY_LENGTH);
+                    StringBuilder keyClass = new StringBuilder((int)MAX_REGISTRY_KEY_LENGTH);
                     // Must be reset before each call, because RegEnumKeyEx overwrites it with the
                     // returned name length.
-                    int nameSize = (int)255;
-                    int MaxPath = 260;
-                    string regSubKey = string.Empty;
+                    int nameSize = (int)MAX_REGISTRY_KEY_LENGTH;
+                    int classSize = (int)MAX_PATH;
 
-                    Int32 ret = RegEnumKeyEx(regKeyHandle, idx, keyName1, ref nameSize, 0, keyClass, ref MaxPath, out long lastWrite);
+                    Int32 ret = RegEnumKeyEx(regKeyHandle, idx, subkeyName, ref nameSize, 0, keyClass, ref classSize, out long lastWrite);
 
                     // Each subkey read is added, then the next index is requested, until
                     // ERROR_NO_MORE_ITEMS (or any other code) ends the list.
@@ -235,12 +234,11 @@ namespace ConsolePlugin
                     {
                         if (nameSize > 0)
                         {
-                            regSubKey = keyName1.ToString();
-                            subkeys.Add(regSubKey);
+                            subkeys.Add(subkeyName.ToString());
                         }
-                        nameSize = (int)255;
+                        nameSize = (int)MAX_REGISTRY_KEY_LENGTH;
                         idx++;
-                        ret = RegEnumKeyEx(regKeyHandle, idx, keyName1, ref nameSize, 0, keyClass, ref MaxPath, out lastWrite);
+                        ret = RegEnumKeyEx(regKeyHandle, idx, subkeyName, ref nameSize, 0, keyClass, ref classSize, out lastWrite);
 
                     }
 
@@ -294,11 +292,11 @@ namespace ConsolePlugin
 
                 if (is64Bit)
                 {
-                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0x20019 + RegistryUtilities.KEY_WOW64_64KEY); // 0x20119
+                    access = (RegistryKeyAccess)(0x20019 + KEY_WOW64_64KEY); // 0x20119
                 }
                 else
                 {
-                    access = (RegistryUtilities.RegistryKeyAccess)(uint)(0x20019 + RegistryUtilities.KEY_WOW64_32KEY); // 0x20219
+                    access = (RegistryKeyAccess)(0x20019 + KEY_WOW64_32KEY); // 0x20219
                 }
 
                 Int32 returnCode = RegOpenKeyEx(hive, keyName, 0, access, ref key);
