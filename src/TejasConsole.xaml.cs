@@ -60,7 +60,7 @@ namespace ConsolePlugin
         /// </summary>
         public string SiteServer;
 
-        private string absoluteuri = string.Empty;
+        private string lastUriSegment = string.Empty;
 
         public TejasConsole()
         {
@@ -82,7 +82,7 @@ namespace ConsolePlugin
 
             string filepath = string.Empty;
             string consolePath = string.Empty;
-            string nodeConfigFilePath = string.Empty;
+            string siteServerName = string.Empty;
             
             try
             {
@@ -90,7 +90,7 @@ namespace ConsolePlugin
 
                 // On failure this returns "", so the file path becomes just "ConsolePlugin.xml",
                 // resolved against the current directory.
-                consolePath = GetNodeConfigurationFile(ref nodeConfigFilePath);
+                consolePath = GetNodeConfigurationFile(ref siteServerName);
 
                 filepath = Path.Combine(consolePath, "ConsolePlugin.xml");
 
@@ -107,14 +107,14 @@ namespace ConsolePlugin
                     uri = nodeuri.InnerText;
                     // A trailing "/" makes the last segment empty. Every path then matches the
                     // EndsWith checks during navigation.
-                    absoluteuri = uri.Split('/').Last();
+                    lastUriSegment = uri.Split('/').Last();
 
                     Logger.Instance.WriteServerInfo(string.Empty, "Console uri is : " + uri);
 
                     Logger.Instance.WriteServerInfo(string.Empty, "setting the context parameters & launching the console ");
 
                     //launch tejas console by setting values to http post parameters
-                    FetchPostData(uri, nodeConfigFilePath);
+                    FetchPostData(uri, siteServerName);
                 }
                 else
                 {
@@ -136,10 +136,10 @@ namespace ConsolePlugin
 
         /// <summary>
         /// Returns the bin folder under the server's UI installation directory, or a UNC path to it
-        /// when the site server is another machine. sitekeypath is set to the site server name,
+        /// when the site server is another machine. siteServerName is set to the connected server,
         /// which later becomes the HOST post value.
         /// </summary>
-        private string GetNodeConfigurationFile(ref string sitekeypath)
+        private string GetNodeConfigurationFile(ref string siteServerName)
         {
             Logger.Instance.WriteServerInfo(string.Empty, "GetNodeConfigurationFile():: Starting");
             string configFilePath = string.Empty;
@@ -150,12 +150,12 @@ namespace ConsolePlugin
 
             try
             {
-                sitekeypath = SiteServer;
+                siteServerName = SiteServer;
 
-                if (!string.IsNullOrEmpty(sitekeypath))
+                if (!string.IsNullOrEmpty(siteServerName))
                 {
                     // check if the console is being run directly on the appliance or on a remote host
-                    if (!Dns.GetHostEntry("localhost").HostName.Equals(sitekeypath, StringComparison.InvariantCultureIgnoreCase))
+                    if (!Dns.GetHostEntry("localhost").HostName.Equals(siteServerName, StringComparison.InvariantCultureIgnoreCase))
                     {
                         remote = true;
                         Logger.Instance.WriteServerInfo(string.Empty, "GetNodeConfigurationFile():: Admine Console System");
@@ -169,7 +169,7 @@ namespace ConsolePlugin
                 if (remote)
                 {
                     // Left empty when local, so RegistryConnect targets "\\.".
-                    sSiteServer = sitekeypath;
+                    sSiteServer = siteServerName;
                 }
 
                 Logger.Instance.WriteServerInfo(string.Empty, "GetNodeConfigurationFile():: Site Server : " + sSiteServer);
@@ -196,7 +196,7 @@ namespace ConsolePlugin
                 {
                     // Turns a drive path into an administrative share. Example: host "srv",
                     // "D:\SCCM\AdminConsole" gives "\\srv\D$\SCCM\AdminConsole".
-                    configFilePath = @"\\" + sitekeypath + @"\" + installPath.Replace(":", "$");
+                    configFilePath = @"\\" + siteServerName + @"\" + installPath.Replace(":", "$");
                 }
 
                 // Avoids a doubled separator. An empty installPath gives "\bin".
@@ -282,7 +282,7 @@ namespace ConsolePlugin
             // Each refresh re-raises Navigated, so this branch repeats until the counter reaches
             // 5. Refresh(true) reloads without the cache.
             if (counter < 5 
-                && wbTejas.Source.AbsolutePath.ToLower().EndsWith(absoluteuri.ToLower())
+                && wbTejas.Source.AbsolutePath.ToLower().EndsWith(lastUriSegment.ToLower())
                 && wbTejas.IsLoaded)
             {
                 try
@@ -304,13 +304,13 @@ namespace ConsolePlugin
             // The check runs once, because the increment at the end moves counter to 6. Later
             // navigations, including to the local error page, skip both branches.
             if (counter == 5
-                && wbTejas.Source.AbsolutePath.ToLower().EndsWith(absoluteuri.ToLower()))
+                && wbTejas.Source.AbsolutePath.ToLower().EndsWith(lastUriSegment.ToLower()))
             {
                 // Document is an MSHTML COM object reached through dynamic binding. A null
                 // document or a missing member throws here, and nothing in this handler catches
                 // it.
-                dynamic g = wbTejas.Document;
-                string title = g.title;
+                dynamic document = wbTejas.Document;
+                string title = document.title;
                 Logger.Instance.WriteServerInfo(string.Empty,"Web Page title :" + title);
 
                 bool errorpage = false;
@@ -336,7 +336,7 @@ namespace ConsolePlugin
                 {
 
                     //tomcat error on proper server 
-                    string head = g.documentElement.innerHTML;
+                    string head = document.documentElement.innerHTML;
                     Logger.Instance.WriteServerInfo(string.Empty, "Web Page head :" + head);
                     // With no title, the page markup is searched for this stylesheet name, which
                     // is taken to mean a server error page.
@@ -355,7 +355,7 @@ namespace ConsolePlugin
                     string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                     string errorPage = Path.Combine(assemblyPath, ERRORPAGE);
                     // Loads the HTML file deployed next to the add-in assembly. Its AbsolutePath
-                    // does not end with absoluteuri, so it does not restart the refresh loop.
+                    // does not end with lastUriSegment, so it does not restart the refresh loop.
                     var uri = new Uri("file:///" + errorPage);
                     wbTejas.Navigate(uri);
 
