@@ -19,8 +19,10 @@ namespace ConsolePlugin.Tests
         {
             var connector = new ConsoleWQLConnector();
 
-            Assert.Null(connector.Connect("unknown-01"));
-            Assert.Equal("", connector.getSmsSiteCode(connector.Connect("unknown-01")));
+            var connection = connector.Connect("unknown-01");
+
+            Assert.Null(connection);
+            Assert.Equal("", connector.getSmsSiteCode(connection));
             Assert.Equal("", connector.getSmsSiteCode(null));
         }
     }
